@@ -789,7 +789,7 @@ namespace SlotLock
                 new Carte { Titre = "aide_libre_titre", Mode = 0, Legendes = new[] { "aide_libre_legende" }, Vignettes = new[] {
                     V("aide_libre_1", new[] { vide, ("Wood", bois, Mode.Libre, null), vide }, 0, "CopperOre", 8),
                     V("aide_libre_2", new[] { ("CopperOre", 8, Mode.Libre, null), ("Wood", bois, Mode.Libre, null), vide }, 2, "Flint", 4),
-                    V("aide_libre_3", new[] { ("CopperOre", 8, Mode.Libre, null), ("Wood", bois, Mode.Libre, null), ("Flint", 4, Mode.Libre, null) }),
+                    V("aide_libre_3", new[] { ("CopperOre", 8, Mode.Libre, (string)null), ("Wood", bois, Mode.Libre, null), ("Flint", 4, Mode.Libre, null) }),
                 }},
                 new Carte { Titre = "aide_m1_titre", Mode = 1, Legendes = new[] { "aide_m1_legende1", "aide_m1_legende2" }, Vignettes = new[] {
                     V("aide_m1_1", new[] { (null, 0, Mode.Garde, "Resin"), vide, vide }, 0, "Resin", resine),

@@ -136,6 +136,9 @@ internal static class Dessin
         GUI.DrawTextureWithTexCoords(place, icone.texture, new Rect(x0, y0, x1 - x0, y1 - y0));
     }
 
+    /// <summary>An icon turned around its center, untinted.</summary>
+    internal static void Icone(Rect place, Sprite icone, float angle) => Icone(place, icone, angle, Color.white);
+
     /// <summary>An icon turned around its center and tinted.</summary>
     internal static void Icone(Rect place, Sprite icone, float angle, Color teinte)
     {
@@ -170,6 +173,9 @@ internal static class Dessin
         GUI.DrawTextureWithTexCoords(place, img, new Rect(r.x / img.width, r.y / img.height, r.width / img.width, r.height / img.height));
         GUI.color = couleur;
     }
+
+    /// <summary>An atlas <see cref="Sprite"/> in a rectangle, untinted.</summary>
+    internal static void Image(Rect place, Sprite s) => Image(place, s, Color.white);
 
     /// <summary>A solid rounded rectangle.</summary>
     internal static void Plein(Rect r, Color c, float rayon)
@@ -212,6 +218,9 @@ internal static class Dessin
         GUI.DrawTexture(r, halo);
         GUI.color = avant;
     }
+
+    /// <summary>A text with a dark outline, in the style's own text colour.</summary>
+    internal static void Detoure(Rect r, string texte, GUIStyle style) => Detoure(r, texte, style, style.normal.textColor);
 
     /// <summary>A text with a dark outline.</summary>
     internal static void Detoure(Rect r, string texte, GUIStyle style, Color couleur)

@@ -249,7 +249,7 @@ internal static class Regles
         var d = new Dictionary<Vector2i, Regle>(Propres(inv));
         Poser(d, change);
         Enregistrer(p, d);
-        OttoStash.Synchroniser(p, pos, mode != Mode.Aucun);
+        OttoStash.Synchroniser(p, pos, mode != Mode.Libre);
     }
 
     // Remplace le tout : ce qui était réglé et ne l'est plus tombe aussi.

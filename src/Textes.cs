@@ -4,9 +4,6 @@ using UnityEngine.UI;
 
 namespace SlotLock
 {
-    // Mode 1 = kept (garde), mode 2 = reserved (exclusif).
-    internal enum Mode { Libre, Garde, Exclusif }
-
     // Une règle : le mode d'une case et l'objet ou la catégorie qu'elle retient.
     internal sealed class Regle
     {
