@@ -3,6 +3,7 @@
 using System.Linq;
 using BepInEx.Bootstrap;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -38,5 +39,29 @@ namespace SlotLock.Tests
         protected static Player Joueur => Player.m_localPlayer;
         protected static Inventory Sac => Joueur.GetInventory();
         protected static InventoryGui Fenetre => InventoryGui.instance;
+    }
+}
+
+namespace SlotLock.Tests
+{
+    internal static class Gestes
+    {
+        internal static ZDO Zdo(Container c) => c.GetComponent<ZNetView>().GetZDO();
+        internal static string Regles(Container c) => Zdo(c).GetString("SlotLock_Grid");
+
+        // La souris sur une case affichée, puis une image.
+        internal static void Survoler(InventoryGrid g, int x, int y)
+        {
+            Moteur.Image();
+            var r = ((RectTransform)g.GetElement(x, y).transform).RectEcran;
+            Moteur.Souris = new Vector2(r.center.x, Screen.height - r.center.y);
+            Moteur.Image();
+        }
+
+        internal static Image Marque(InventoryGrid g, int x, int y, string nom)
+        {
+            var t = g.GetElement(x, y).transform.Find(nom);
+            return t != null && t.gameObject.activeSelf ? t.GetComponent<Image>() : null;
+        }
     }
 }
