@@ -66,6 +66,12 @@ public static class Programme
                 Moteur.Image();
                 break;
             case "close": gui.Hide(); Moteur.Image(); break;
+            case "reset":
+                Monde.Remettre();
+                foreach (var info in Chainloader.PluginInfos.Values)
+                    foreach (var kv in info.Instance.Config) kv.Value.BoxedValue = kv.Value.DefaultValue;
+                Moteur.Attendre(3);
+                break;
             case "hover":
                 {
                     var e = GrilleDe(m[1]).GetElement(N(2), N(3)) ?? throw new ArgumentException("no such slot on screen");
@@ -119,7 +125,7 @@ public static class Programme
                 {
                     var item = Monde.Objet(m[1], N(2));
                     bool fait = Player.m_localPlayer.GetInventory().AddItem(item, new Vector2i(N(3), N(4)));
-                    Ecrire(fait ? $"added, now at {item.m_gridPos}" : "not added");
+                    Ecrire(fait ? "added" : "not added");
                     Moteur.Image();
                     break;
                 }

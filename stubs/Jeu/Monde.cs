@@ -150,7 +150,8 @@ public static class Monde
         D("Hammer").m_itemData.m_shared.m_buildPieces = table;
         foreach (var (piece, materiau, ressource) in new[] { ("stone_wall", WearNTear.MaterialType.Stone, "Stone"),
             ("sandstone_wall", WearNTear.MaterialType.Marble, "Sandstone"), ("sandstone_floor", WearNTear.MaterialType.Marble, "Sandstone"),
-            ("wood_wall", WearNTear.MaterialType.Wood, "Wood") })
+            ("wood_wall", WearNTear.MaterialType.Wood, "Wood"), ("stone_beam", WearNTear.MaterialType.Stone, "Wood"),
+            ("stone_pillar", WearNTear.MaterialType.Stone, "Wood") })
         {
             var go = Prefab(piece);
             go.AddComponent<WearNTear>().m_materialType = materiau;
