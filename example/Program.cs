@@ -130,7 +130,13 @@ public static class Programme
                     break;
                 }
             case "screen":
-                foreach (var t in GUI.Traces.Where(t => !t.Texture || !t.Texte.StartsWith("SlotLock_"))) Ecrire("  " + t);
+                // Un texte détouré est tracé plusieurs fois de suite : il n'est écrit qu'une fois.
+                Trace avant = null;
+                foreach (var t in GUI.Traces.Where(t => !t.Texture || !t.Texte.StartsWith("SlotLock_")))
+                {
+                    if (avant == null || avant.Texte != t.Texte || Vector2.Distance(avant.Place.center, t.Place.center) > 4f) Ecrire("  " + t);
+                    avant = t;
+                }
                 break;
             case "mouse": Moteur.Souris = new Vector2(float.Parse(m[1], Inv), float.Parse(m[2], Inv)); Moteur.Image(); break;
             case "click": Cliquer(reste); break;

@@ -58,6 +58,16 @@ namespace SlotLock.Tests
             Moteur.Image();
         }
 
+        internal static bool Affiche(string texte) => GUI.Traces.Any(t => t.Texte == texte);
+
+        // Un clic sur le rang-ième tracé de ce texte (ou de cette icône) de la dernière image.
+        internal static void Cliquer(string texte, int bouton = 0, int rang = 0)
+        {
+            var t = GUI.Traces.Where(x => x.Texte == texte).ElementAtOrDefault(rang);
+            Assert.True(t != null, "nothing drawn says " + texte);
+            Moteur.Cliquer(t.Place.center, bouton);
+        }
+
         internal static Image Marque(InventoryGrid g, int x, int y, string nom)
         {
             var t = g.GetElement(x, y).transform.Find(nom);

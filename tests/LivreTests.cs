@@ -1,0 +1,148 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using static SlotLock.Tests.Gestes;
+
+namespace SlotLock.Tests
+{
+    public class LivreTests : Banc
+    {
+        private static void Ouvrir()
+        {
+            Fenetre.Show(null);
+            Moteur.Image();
+            Aide.Ouvrir();
+            Moteur.Attendre(10);
+        }
+
+        private static void Onglet(string nom)
+        {
+            Cliquer(nom);
+            Moteur.Attendre(10);
+        }
+
+        // Le texte du journal, ligne à ligne, sans sa pastille de lieu.
+        private static bool Journal(string texte) => GUI.Traces.Any(t => t.Texte.Contains(texte) && t.Place.y > 700);
+
+        // Job 14 : le livre s'ouvre sur les modes ; chaque onglet s'ouvre d'un clic ; un clic sur
+        // une famille montre ses membres connus ; Échap, Fermer ou la fermeture de l'inventaire le
+        // ferment.
+        [Fact]
+        public void Le_livre_montre_chaque_onglet_et_se_ferme()
+        {
+            Ouvrir();
+            Onglet("Modes");
+            Assert.True(Affiche("Mode 1: kept slot"));
+            Onglet("Families");
+            Cliquer("Ores");
+            Moteur.Attendre(2);
+            Assert.True(Affiche("Copper ore") && Affiche("Tin ore") && !Affiche("Scrap iron"));
+            Onglet("Simulator");
+            Assert.True(Affiche("Journal"));
+            Onglet("Situations");
+            Assert.True(Affiche("A chest waiting for copper"));
+            Onglet("Keys");
+            Assert.True(Affiche("Over an empty free slot: the picker of known items and families."));
+
+            Moteur.Presser(KeyCode.Escape);
+            Assert.False(Aide.Active);
+            Ouvrir();
+            Cliquer("Close");
+            Assert.False(Aide.Active);
+            Ouvrir();
+            Fenetre.Hide();
+            Moteur.Image();
+            Assert.False(Aide.Active);
+        }
+
+        // Job 15 : chaque bouton du simulateur joue son geste et le journal dit ce qui a bougé ;
+        // sans le mod de rangement ses boutons sont grisés et le disent ; la touche de mode sur une
+        // case du sac simulé change son mode, ou ouvre le menu sur une case vide et libre.
+        [Fact]
+        public void Le_simulateur_joue_chaque_geste()
+        {
+            Ouvrir();
+            Onglet("Simulator");
+            Assert.True(Affiche("Run an action, or press K over a slot, to see what moves where."));
+            Cliquer("Auto pickup");
+            Moteur.Attendre(30);
+            Assert.True(Journal("Wood left on the ground: its reserved slots are full"));
+            Assert.True(Journal("Stone onto a stack") && Journal("Resin into a kept slot"));
+
+            Cliquer("Reset");
+            Moteur.Attendre(10);
+            Cliquer("Place stacks");
+            Moteur.Attendre(30);
+            Assert.True(Journal("Copper ore into a kept slot") && Affiche("· Place stacks · Storehouse"));
+            Cliquer("Place stacks", 0, 1);
+            Moteur.Attendre(30);
+            Assert.True(Journal("Wood stay: their bag slot is ruled"));
+            Cliquer("Take all", 0, 1);
+            Moteur.Attendre(30);
+            Assert.True(Affiche("· Take all · Workshop"));
+
+            Cliquer("Reset");
+            Moteur.Attendre(10);
+            Cliquer("LeatherScraps");
+            Moteur.Attendre(30);
+            Assert.True(Affiche("· Picked up by hand") && Journal("Leather scraps into a free slot"));
+
+            Cliquer("Store all (.)");
+            Moteur.Attendre(5);
+            Assert.True(Affiche("· Picked up by hand") && Affiche("OttoStash is not installed: this needs it."));
+
+            var flint = GUI.Traces.First(t => t.Texte == "Flint");
+            Moteur.Souris = flint.Place.center;
+            Moteur.Attendre(2);
+            Moteur.Presser(KeyCode.K);
+            Moteur.Attendre(10);
+            Assert.True(Affiche("· Mode key") && Journal("Slot kept for Flint (mode 1)"));
+
+            Moteur.Souris = new Vector2(flint.Place.center.x + 2 * 78, flint.Place.center.y + 78);
+            Moteur.Attendre(2);
+            Moteur.Presser(KeyCode.K);
+            Moteur.Image();
+            Assert.True(Selecteur.Actif && Affiche("Choose an item for this slot"));
+            Moteur.Presser(KeyCode.Escape);
+            Assert.True(Aide.Active);
+        }
+
+        // Job 16 : chacune des six situations s'ouvre de sa carte ; suivante, précédente, rejouer et
+        // quitter vont d'étape en étape, et l'action de chaque étape paraît au journal.
+        [Fact]
+        public void Les_situations_vont_d_etape_en_etape()
+        {
+            Ouvrir();
+            for (int i = 0; i < Situations.Toutes.Length; i++)
+            {
+                Onglet("Situations");
+                Cliquer("Show", 0, i);
+                Moteur.Attendre(5);
+                Assert.True(Affiche("Step 1 of 3"));
+                Assert.True(Affiche(Traductions.Texte(Situations.Toutes[i].Cle + "_titre")));
+                Cliquer("Back to the sandbox");
+                Moteur.Attendre(5);
+                Assert.True(Affiche("How to use it"));
+            }
+
+            Onglet("Situations");
+            Cliquer("Show");
+            Moteur.Attendre(5);
+            Cliquer("Next");
+            Moteur.Attendre(40);
+            Assert.True(Affiche("Step 2 of 3") && Affiche("· Place stacks · Storehouse"));
+            Assert.True(Journal("Copper ore into a kept slot"));
+            Cliquer("Previous");
+            Moteur.Attendre(5);
+            Assert.True(Affiche("Step 1 of 3"));
+            Cliquer("Next");
+            Moteur.Attendre(5);
+            Cliquer("Next");
+            Moteur.Attendre(5);
+            Assert.True(Affiche("Step 3 of 3"));
+            Cliquer("Replay");
+            Moteur.Attendre(5);
+            Assert.True(Affiche("Step 1 of 3"));
+        }
+    }
+}
