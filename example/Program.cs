@@ -150,6 +150,7 @@ public static class Programme
                     Moteur.Image();
                     break;
                 }
+            case "hotbar": case "sort": case "tocontainer": case "quickstack": case "store": Mods.Executer(m); Moteur.Image(); break;
             default: throw new ArgumentException("unknown command");
         }
     }

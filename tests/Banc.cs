@@ -14,7 +14,7 @@ namespace SlotLock.Tests
     {
         public MondeCharge()
         {
-            Chainloader.Charger("SlotLock");
+            Chainloader.Charger("InventorySlots", "OttoStash", "SlotLock");
             Monde.Creer();
         }
     }

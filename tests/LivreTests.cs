@@ -1,4 +1,5 @@
 using System.Linq;
+using BepInEx.Bootstrap;
 using UnityEngine;
 using Xunit;
 using static SlotLock.Tests.Gestes;
@@ -63,6 +64,8 @@ namespace SlotLock.Tests
         {
             Ouvrir();
             Onglet("Simulator");
+            Cliquer("Reset");
+            Moteur.Attendre(5);
             Assert.True(Affiche("Run an action, or press K over a slot, to see what moves where."));
             Cliquer("Auto pickup");
             Moteur.Attendre(30);
@@ -87,9 +90,18 @@ namespace SlotLock.Tests
             Moteur.Attendre(30);
             Assert.True(Affiche("· Picked up by hand") && Journal("Leather scraps into a free slot"));
 
-            Cliquer("Store all (.)");
-            Moteur.Attendre(5);
-            Assert.True(Affiche("· Picked up by hand") && Affiche("OttoStash is not installed: this needs it."));
+            // Sans le mod de rangement, ses boutons sont grisés et disent qu'il manque.
+            var rangement = Chainloader.PluginInfos["potto007.OttoStash"];
+            Chainloader.PluginInfos.Remove("potto007.OttoStash");
+            try
+            {
+                Moteur.Attendre(2);
+                Cliquer("Store all (.)");
+                Moteur.Attendre(5);
+                Assert.True(Affiche("· Picked up by hand") && Affiche("OttoStash is not installed: this needs it."));
+                Assert.True(Affiche("OttoStash not installed"));
+            }
+            finally { Chainloader.PluginInfos["potto007.OttoStash"] = rangement; }
 
             var flint = GUI.Traces.First(t => t.Texte == "Flint");
             Moteur.Souris = flint.Place.center;
