@@ -22,6 +22,9 @@ public static class Programme
         assemblages.Add("SlotLock");
         Chainloader.Charger(assemblages.ToArray());
         Ecrire("loaded: " + string.Join(", ", Chainloader.PluginInfos.Keys));
+        var plugin = Chainloader.PluginInfos[SlotLock.Plugin.PluginGUID].Instance;
+        Ecrire($"patched methods: {HarmonyLib.Harmony.GetAllPatchedMethods().Count()}; on the plug-in's object: "
+            + string.Join(", ", plugin.gameObject.GetComponentsInChildren<MonoBehaviour>().Select(c => c.GetType().Name)));
         Monde.Creer();
         Moteur.Image();
         string ligne;
@@ -68,8 +71,6 @@ public static class Programme
             case "close": gui.Hide(); Moteur.Image(); break;
             case "reset":
                 Monde.Remettre();
-                foreach (var info in Chainloader.PluginInfos.Values)
-                    foreach (var kv in info.Instance.Config) kv.Value.BoxedValue = kv.Value.DefaultValue;
                 Moteur.Attendre(3);
                 break;
             case "hover":

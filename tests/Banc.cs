@@ -29,9 +29,6 @@ namespace SlotLock.Tests
         {
             if (Aide.Active) Aide.Fermer();
             if (Selecteur.Actif) Selecteur.Fermer();
-            foreach (var info in Chainloader.PluginInfos.Values)
-                foreach (var kv in info.Instance.Config)
-                    kv.Value.BoxedValue = kv.Value.DefaultValue;
             Monde.Remettre();
             Moteur.Attendre(3);
         }
@@ -60,12 +57,14 @@ namespace SlotLock.Tests
 
         internal static bool Affiche(string texte) => GUI.Traces.Any(t => t.Texte == texte);
 
-        // Un clic sur le rang-ième tracé de ce texte (ou de cette icône) de la dernière image.
-        internal static void Cliquer(string texte, int bouton = 0, int rang = 0)
+        // Un clic sur le rang-ième tracé de ce texte (ou de cette icône) de la dernière image, puis
+        // quelques images, le temps que l'effet se montre.
+        internal static void Cliquer(string texte, int bouton = 0, int rang = 0, int apres = 5)
         {
             var t = GUI.Traces.Where(x => x.Texte == texte).ElementAtOrDefault(rang);
             Assert.True(t != null, "nothing drawn says " + texte);
             Moteur.Cliquer(t.Place.center, bouton);
+            Moteur.Attendre(apres);
         }
 
         internal static Image Marque(InventoryGrid g, int x, int y, string nom)

@@ -16,12 +16,6 @@ namespace SlotLock.Tests
             Moteur.Attendre(10);
         }
 
-        private static void Onglet(string nom)
-        {
-            Cliquer(nom);
-            Moteur.Attendre(10);
-        }
-
         // Le texte du journal, ligne à ligne, sans sa pastille de lieu.
         private static bool Journal(string texte) => GUI.Traces.Any(t => t.Texte.Contains(texte) && t.Place.y > 700);
 
@@ -32,17 +26,16 @@ namespace SlotLock.Tests
         public void Le_livre_montre_chaque_onglet_et_se_ferme()
         {
             Ouvrir();
-            Onglet("Modes");
+            Cliquer("Modes", apres: 10);
             Assert.True(Affiche("Mode 1: kept slot"));
-            Onglet("Families");
-            Cliquer("Ores");
-            Moteur.Attendre(2);
+            Cliquer("Families", apres: 10);
+            Cliquer("Ores", apres: 2);
             Assert.True(Affiche("Copper ore") && Affiche("Tin ore") && !Affiche("Scrap iron"));
-            Onglet("Simulator");
+            Cliquer("Simulator", apres: 10);
             Assert.True(Affiche("Journal"));
-            Onglet("Situations");
+            Cliquer("Situations", apres: 10);
             Assert.True(Affiche("A chest waiting for copper"));
-            Onglet("Keys");
+            Cliquer("Keys", apres: 10);
             Assert.True(Affiche("Over an empty free slot: the picker of known items and families."));
 
             Moteur.Presser(KeyCode.Escape);
@@ -63,31 +56,23 @@ namespace SlotLock.Tests
         public void Le_simulateur_joue_chaque_geste()
         {
             Ouvrir();
-            Onglet("Simulator");
+            Cliquer("Simulator", apres: 10);
             Cliquer("Reset");
-            Moteur.Attendre(5);
             Assert.True(Affiche("Run an action, or press K over a slot, to see what moves where."));
-            Cliquer("Auto pickup");
-            Moteur.Attendre(30);
+            Cliquer("Auto pickup", apres: 30);
             Assert.True(Journal("Wood left on the ground: its reserved slots are full"));
             Assert.True(Journal("Stone onto a stack") && Journal("Resin into a kept slot"));
 
-            Cliquer("Reset");
-            Moteur.Attendre(10);
-            Cliquer("Place stacks");
-            Moteur.Attendre(30);
+            Cliquer("Reset", apres: 10);
+            Cliquer("Place stacks", apres: 30);
             Assert.True(Journal("Copper ore into a kept slot") && Affiche("· Place stacks · Storehouse"));
-            Cliquer("Place stacks", 0, 1);
-            Moteur.Attendre(30);
+            Cliquer("Place stacks", 0, 1, apres: 30);
             Assert.True(Journal("Wood stay: their bag slot is ruled"));
-            Cliquer("Take all", 0, 1);
-            Moteur.Attendre(30);
+            Cliquer("Take all", 0, 1, apres: 30);
             Assert.True(Affiche("· Take all · Workshop"));
 
-            Cliquer("Reset");
-            Moteur.Attendre(10);
-            Cliquer("LeatherScraps");
-            Moteur.Attendre(30);
+            Cliquer("Reset", apres: 10);
+            Cliquer("LeatherScraps", apres: 30);
             Assert.True(Affiche("· Picked up by hand") && Journal("Leather scraps into a free slot"));
 
             // Sans le mod de rangement, ses boutons sont grisés et disent qu'il manque.
@@ -97,7 +82,6 @@ namespace SlotLock.Tests
             {
                 Moteur.Attendre(2);
                 Cliquer("Store all (.)");
-                Moteur.Attendre(5);
                 Assert.True(Affiche("· Picked up by hand") && Affiche("OttoStash is not installed: this needs it."));
                 Assert.True(Affiche("OttoStash not installed"));
             }
@@ -127,33 +111,25 @@ namespace SlotLock.Tests
             Ouvrir();
             for (int i = 0; i < Situations.Toutes.Length; i++)
             {
-                Onglet("Situations");
+                Cliquer("Situations", apres: 10);
                 Cliquer("Show", 0, i);
-                Moteur.Attendre(5);
                 Assert.True(Affiche("Step 1 of 3"));
                 Assert.True(Affiche(Traductions.Texte(Situations.Toutes[i].Cle + "_titre")));
                 Cliquer("Back to the sandbox");
-                Moteur.Attendre(5);
                 Assert.True(Affiche("How to use it"));
             }
 
-            Onglet("Situations");
+            Cliquer("Situations", apres: 10);
             Cliquer("Show");
-            Moteur.Attendre(5);
-            Cliquer("Next");
-            Moteur.Attendre(40);
+            Cliquer("Next", apres: 40);
             Assert.True(Affiche("Step 2 of 3") && Affiche("· Place stacks · Storehouse"));
             Assert.True(Journal("Copper ore into a kept slot"));
             Cliquer("Previous");
-            Moteur.Attendre(5);
             Assert.True(Affiche("Step 1 of 3"));
             Cliquer("Next");
-            Moteur.Attendre(5);
             Cliquer("Next");
-            Moteur.Attendre(5);
             Assert.True(Affiche("Step 3 of 3"));
             Cliquer("Replay");
-            Moteur.Attendre(5);
             Assert.True(Affiche("Step 1 of 3"));
         }
     }

@@ -123,19 +123,14 @@ namespace SlotLock.Tests
             Moteur.Image();
             Aide.Ouvrir();
             Moteur.Attendre(5);
-            Cliquer("Simulator");
-            Moteur.Attendre(10);
+            Cliquer("Simulator", apres: 10);
             Cliquer("Reset");
-            Moteur.Attendre(5);
             Assert.True(Affiche("OttoStash installed"));
-            Cliquer("Store all (L)");
-            Moteur.Attendre(30);
+            Cliquer("Store all (L)", apres: 30);
             Assert.True(Affiche("· OttoStash · Store all"));
-            Cliquer("Vacuum");
-            Moteur.Attendre(30);
+            Cliquer("Vacuum", apres: 30);
             Assert.True(Affiche("· OttoStash · Vacuum"));
-            Cliquer("Raspberry", 2);
-            Moteur.Attendre(30);
+            Cliquer("Raspberry", 2, apres: 30);
             Assert.True(Affiche("· OttoStash · Store one stack"));
 
             Assert.True(Simulateur.OttoExigeObjet);

@@ -135,7 +135,9 @@ public class InventoryGui : MonoBehaviour
         var bouton = Panneau("TakeAll", m_container, new Vector2(0, 40), new Vector2(150, 30)).gameObject;
         bouton.AddComponent<Image>();
         m_takeAllButton = bouton.AddComponent<Button>();
-        bouton.AddComponent<UITooltip>().m_text = "$inventory_takeall";
+        var bulle = bouton.AddComponent<UITooltip>();
+        bulle.m_text = "$inventory_takeall";
+        bulle.m_tooltipPrefab = new GameObject("InventoryTooltip");
         var indice = new GameObject("KeyHint", typeof(RectTransform));
         indice.transform.SetParent(bouton.transform, false);
         bouton.AddComponent<UIGamePad>().m_hint = indice;

@@ -223,9 +223,12 @@ public static class Monde
         return d;
     }
 
-    // L'état de départ : les piles du joueur et des coffres, aucune règle, rien au sol ni à l'écran.
+    // L'état de départ : les piles du joueur et des coffres, aucune règle, rien au sol ni à l'écran,
+    // chaque réglage des plug-ins chargés à sa valeur par défaut.
     public static void Remettre()
     {
+        foreach (var info in BepInEx.Bootstrap.Chainloader.PluginInfos.Values)
+            foreach (var kv in info.Instance.Config) kv.Value.BoxedValue = kv.Value.DefaultValue;
         var joueur = Player.m_localPlayer;
         joueur.m_customData.Clear();
         joueur.m_knownMaterial.Clear();

@@ -219,8 +219,6 @@ namespace UnityEngine
         internal void Vider() { Enfants = new List<Transform>(); pere = null; }
 
         public Transform parent { get => pere; set => SetParent(value); }
-        public int childCount => Enfants.Count;
-        public Transform GetChild(int i) => Enfants[i];
 
         public void SetParent(Transform p, bool worldPositionStays = true)
         {
@@ -250,7 +248,6 @@ namespace UnityEngine
         }
 
         public void SetAsFirstSibling() => SetSiblingIndex(0);
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
     }
 
     // Un rectangle simple, sans rotation ni échelle : ancres, pivot, position et taille, dans
@@ -349,9 +346,7 @@ namespace UnityEngine
     {
         public static int frameCount { get; internal set; }
         public static float unscaledTime { get; internal set; } = 1f;
-        public static float time => unscaledTime;
         public static float unscaledDeltaTime { get; internal set; } = Moteur.Pas;
-        public static float deltaTime => unscaledDeltaTime;
     }
 
     public static class Screen

@@ -49,7 +49,6 @@ namespace UnityEngine
         }
 
         public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = c; }
-        public Color GetPixel(int x, int y) => pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
         public void Apply() { }
 
         // Un PNG : signature de 8 octets, puis le bloc IHDR, dont la largeur et la hauteur.
