@@ -77,7 +77,8 @@ namespace SlotLock.Tests
             Assert.Equal("1,0,2,Wood", Joueur.m_customData[Regles.CleJoueur]);
             Assert.Empty(Regles.De(Sac));
             Assert.Null(Marque(Fenetre.m_playerGrid, 1, 0, "SlotLock_Cadre"));
-            Assert.True(Sac.AddItem(Monde.Objet("Stone", 100)));
+            Sac.AddItem(Monde.Objet("Stone", 80));
+            Assert.Equal(100, Sac.GetItemAt(1, 0).m_stack);
             Assert.Empty(MessageHud.instance.Messages);
         }
     }

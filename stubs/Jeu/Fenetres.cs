@@ -127,6 +127,8 @@ public class InventoryGui : MonoBehaviour
     {
         instance = this;
         m_player = Panneau("Player", transform, new Vector2(100, -150), new Vector2(8 * InventoryGrid.Pas + 20, 4 * InventoryGrid.Pas + 20));
+        // Le fond de bois du panneau : une image vide à la place de l'art du jeu.
+        m_player.gameObject.AddComponent<Image>().sprite = Sprite.Create(new Texture2D(8, 8) { name = "woodpanel_playerinventory" }, new Rect(0, 0, 8, 8), new Vector2(0.5f, 0.5f));
         m_playerGrid = Panneau("PlayerGrid", m_player, Vector2.zero, ((RectTransform)m_player).sizeDelta).gameObject.AddComponent<InventoryGrid>();
         m_container = Panneau("Container", transform, new Vector2(100, -600), new Vector2(8 * InventoryGrid.Pas + 20, 4 * InventoryGrid.Pas + 20));
         m_containerGrid = Panneau("ContainerGrid", m_container, Vector2.zero, ((RectTransform)m_container).sizeDelta).gameObject.AddComponent<InventoryGrid>();
