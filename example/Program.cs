@@ -48,8 +48,6 @@ public static class Programme
 
     private static InventoryGrid GrilleDe(string nom) => nom == "player" ? InventoryGui.instance.m_playerGrid : InventoryGui.instance.ContainerGrid;
 
-    private static Vector2 Centre(Rect ecran) => new Vector2(ecran.center.x, Screen.height - ecran.center.y);
-
     private static KeyCode Touche(string nom) => nom.ToLowerInvariant() switch
     {
         "shift" => KeyCode.LeftShift, "ctrl" => KeyCode.LeftControl, "alt" => KeyCode.LeftAlt,
@@ -76,8 +74,7 @@ public static class Programme
             case "hover":
                 {
                     var e = GrilleDe(m[1]).GetElement(N(2), N(3)) ?? throw new ArgumentException("no such slot on screen");
-                    Moteur.Souris = Centre(((RectTransform)e.transform).RectEcran);
-                    Moteur.Image();
+                    Moteur.Survoler((RectTransform)e.transform);
                     break;
                 }
             case "key":

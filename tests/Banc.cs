@@ -50,9 +50,7 @@ namespace SlotLock.Tests
         internal static void Survoler(InventoryGrid g, int x, int y)
         {
             Moteur.Image();
-            var r = ((RectTransform)g.GetElement(x, y).transform).RectEcran;
-            Moteur.Souris = new Vector2(r.center.x, Screen.height - r.center.y);
-            Moteur.Image();
+            Moteur.Survoler((RectTransform)g.GetElement(x, y).transform);
         }
 
         internal static bool Affiche(string texte) => GUI.Traces.Any(t => t.Texte == texte);

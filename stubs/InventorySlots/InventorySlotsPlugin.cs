@@ -76,14 +76,9 @@ namespace InventorySlots
             int n = 0;
             foreach (var item in candidates.ToList())
             {
-                if (player.IsItemEquiped(item) || Proteges.Contains(item)
-                    || !containerInventory.GetAllItems().Any(i => i.m_shared.m_name == item.m_shared.m_name)) continue;
-                int avant = item.m_stack;
-                var copie = item.Clone();
-                int entres = containerInventory.AddItem(copie) ? avant : avant - copie.m_stack;
-                if (entres <= 0) continue;
-                playerInventory.RemoveItem(item, entres);
-                n++;
+                if (!player.IsItemEquiped(item) && !Proteges.Contains(item)
+                    && containerInventory.GetAllItems().Any(i => i.m_shared.m_name == item.m_shared.m_name)
+                    && containerInventory.Prendre(playerInventory, item, item.m_stack) > 0) n++;
             }
             return n;
         }

@@ -117,6 +117,17 @@ public class Inventory
         return true;
     }
 
+    // Une part d'un objet d'un autre inventaire, ajoutée comme le jeu ajoute : ce qui est entré
+    // quitte l'inventaire d'origine. Le nombre entré.
+    public int Prendre(Inventory depuis, ItemDrop.ItemData item, int nombre)
+    {
+        var part = item.Clone();
+        part.m_stack = nombre;
+        int entres = AddItem(part) ? nombre : nombre - part.m_stack;
+        if (entres > 0) depuis.RemoveItem(item, entres);
+        return entres;
+    }
+
     public bool RemoveItem(ItemDrop.ItemData item)
     {
         bool ok = m_inventory.Remove(item);
@@ -139,12 +150,7 @@ public class Inventory
         int n = 0;
         foreach (var item in fromInventory.GetAllItems().ToList())
         {
-            if (item.m_equipped || !ContainsItemByName(item.m_shared.m_name)) continue;
-            int avant = item.m_stack;
-            var copie = item.Clone();
-            bool tout = AddItem(copie);
-            int entres = tout ? avant : avant - copie.m_stack;
-            if (entres > 0) { fromInventory.RemoveItem(item, entres); n++; }
+            if (!item.m_equipped && ContainsItemByName(item.m_shared.m_name) && Prendre(fromInventory, item, item.m_stack) > 0) n++;
         }
         if (message && n > 0) MessageHud.instance?.ShowMessage(MessageHud.MessageType.Center, "$msg_stackall " + n);
         Changed();
@@ -156,13 +162,7 @@ public class Inventory
     {
         foreach (var item in fromInventory.GetAllItems().ToList())
             if (AddItem(item, item.m_stack, item.m_gridPos.x, item.m_gridPos.y, false)) fromInventory.RemoveItem(item);
-        foreach (var item in fromInventory.GetAllItems().ToList())
-        {
-            int avant = item.m_stack;
-            var copie = item.Clone();
-            int entres = AddItem(copie) ? avant : avant - copie.m_stack;
-            if (entres > 0) fromInventory.RemoveItem(item, entres);
-        }
+        foreach (var item in fromInventory.GetAllItems().ToList()) Prendre(fromInventory, item, item.m_stack);
         Changed();
         fromInventory.Changed();
     }

@@ -415,6 +415,14 @@ namespace UnityEngine
             Input.Enfoncees.Clear();
         }
 
+        // La souris au centre d'un élément de l'interface retenue, puis une image.
+        public static void Survoler(RectTransform rt)
+        {
+            var r = rt.RectEcran;
+            Souris = new Vector2(r.center.x, Screen.height - r.center.y);
+            Image();
+        }
+
         public static void Attendre(int images)
         {
             for (int i = 0; i < images; i++) Image();

@@ -93,11 +93,8 @@ namespace OttoStash.Util
             int deplaces = 0;
             while (item.m_stack > 0)
             {
-                var morceau = item.Clone();
-                morceau.m_stack = Math.Min(chunk, item.m_stack);
-                int voulu = morceau.m_stack;
-                int entres = to.AddItem(morceau) ? voulu : voulu - morceau.m_stack;
-                if (entres > 0) from.RemoveItem(item, entres);
+                int voulu = Math.Min(chunk, item.m_stack);
+                int entres = to.Prendre(from, item, voulu);
                 deplaces += entres;
                 if (entres < voulu) break;
             }
