@@ -94,21 +94,21 @@ public class Inventory
         return true;
     }
 
-    // À une case donnée : vide, ou une pile du même objet qui a la place de tout.
+    // À une case donnée : vide, ou une pile du même objet qui a la place de tout ; sinon rien.
     public bool AddItem(ItemDrop.ItemData item, Vector2i pos) => AddItem(item, item.m_stack, pos.x, pos.y, false);
 
     public bool AddItem(ItemDrop.ItemData item, int amount, int x, int y, bool isWorldLevelIgnored = false)
     {
-        if (x < 0 || y < 0 || x >= m_width || y >= m_height || amount <= 0) return false;
+        if (x < 0 || y < 0 || x >= m_width || y >= m_height || amount <= 0 || amount > item.m_shared.m_maxStackSize) return false;
         var ici = GetItemAt(x, y);
         if (ici == null)
         {
             var copie = item.Clone();
-            copie.m_stack = Math.Min(amount, item.m_shared.m_maxStackSize);
+            copie.m_stack = amount;
             copie.m_gridPos = new Vector2i(x, y);
             m_inventory.Add(copie);
             Changed();
-            return copie.m_stack == amount;
+            return true;
         }
         if (ici.m_shared.m_name != item.m_shared.m_name || ici.m_quality != item.m_quality || ici.m_stack + amount > ici.m_shared.m_maxStackSize)
             return false;
