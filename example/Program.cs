@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using BepInEx.Bootstrap;
-using BepInEx.Configuration;
 using UnityEngine;
 using UnityEngine.UI;
 

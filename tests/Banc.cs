@@ -53,6 +53,15 @@ namespace SlotLock.Tests
             Moteur.Survoler((RectTransform)g.GetElement(x, y).transform);
         }
 
+        // L'inventaire ouvert, puis le livre d'aide, le temps qu'il paraisse.
+        internal static void OuvrirLivre()
+        {
+            InventoryGui.instance.Show(null);
+            Moteur.Image();
+            Aide.Ouvrir();
+            Moteur.Attendre(10);
+        }
+
         internal static bool Affiche(string texte) => GUI.Traces.Any(t => t.Texte == texte);
 
         // Un clic sur le rang-ième tracé de ce texte (ou de cette icône) de la dernière image, puis

@@ -8,14 +8,6 @@ namespace SlotLock.Tests
 {
     public class LivreTests : Banc
     {
-        private static void Ouvrir()
-        {
-            Fenetre.Show(null);
-            Moteur.Image();
-            Aide.Ouvrir();
-            Moteur.Attendre(10);
-        }
-
         // Le texte du journal, ligne à ligne, sans sa pastille de lieu.
         private static bool Journal(string texte) => GUI.Traces.Any(t => t.Texte.Contains(texte) && t.Place.y > 700);
 
@@ -25,7 +17,7 @@ namespace SlotLock.Tests
         [Fact]
         public void Le_livre_montre_chaque_onglet_et_se_ferme()
         {
-            Ouvrir();
+            OuvrirLivre();
             Cliquer("Modes", apres: 10);
             Assert.True(Affiche("Mode 1: kept slot"));
             Cliquer("Families", apres: 10);
@@ -40,10 +32,10 @@ namespace SlotLock.Tests
 
             Moteur.Presser(KeyCode.Escape);
             Assert.False(Aide.Active);
-            Ouvrir();
+            OuvrirLivre();
             Cliquer("Close");
             Assert.False(Aide.Active);
-            Ouvrir();
+            OuvrirLivre();
             Fenetre.Hide();
             Moteur.Image();
             Assert.False(Aide.Active);
@@ -55,7 +47,7 @@ namespace SlotLock.Tests
         [Fact]
         public void Le_simulateur_joue_chaque_geste()
         {
-            Ouvrir();
+            OuvrirLivre();
             Cliquer("Simulator", apres: 10);
             Cliquer("Reset");
             Assert.True(Affiche("Run an action, or press K over a slot, to see what moves where."));
@@ -108,7 +100,7 @@ namespace SlotLock.Tests
         [Fact]
         public void Les_situations_vont_d_etape_en_etape()
         {
-            Ouvrir();
+            OuvrirLivre();
             for (int i = 0; i < Situations.Toutes.Length; i++)
             {
                 Cliquer("Situations", apres: 10);

@@ -1,5 +1,4 @@
 using System.Linq;
-using BepInEx.Bootstrap;
 using UnityEngine;
 using Xunit;
 using static SlotLock.Tests.Gestes;
@@ -119,10 +118,7 @@ namespace SlotLock.Tests
         public void Le_simulateur_joue_les_gestes_du_mod_de_rangement()
         {
             global::OttoStash.OttoStashPlugin.StoreShortcut.Value = new BepInEx.Configuration.KeyboardShortcut(KeyCode.L);
-            Fenetre.Show(null);
-            Moteur.Image();
-            Aide.Ouvrir();
-            Moteur.Attendre(5);
+            OuvrirLivre();
             Cliquer("Simulator", apres: 10);
             Cliquer("Reset");
             Assert.True(Affiche("OttoStash installed"));
