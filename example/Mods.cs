@@ -25,8 +25,13 @@ public static class Mods
                     break;
                 }
             case "quickstack":
-                System.Console.WriteLine("stacks moved: " + InventorySlotsPlugin.QuickStackItemsIntoContainer(joueur, sac, coffre ?? throw new ArgumentException("no open chest"), sac.GetAllItems().ToList()));
-                break;
+                {
+                    // Les candidats : les objets des cases d'action du mod.
+                    var casesAction = InventorySlotsPlugin.GetPlayerActionSlots(sac, true);
+                    var candidats = sac.GetAllItems().Where(i => casesAction.Contains(i.m_gridPos)).ToList();
+                    System.Console.WriteLine("stacks moved: " + InventorySlotsPlugin.QuickStackItemsIntoContainer(joueur, sac, coffre ?? throw new ArgumentException("no open chest"), candidats));
+                    break;
+                }
             case "store": System.Console.WriteLine("stored: " + OttoStashPlugin.StoreAll(joueur, coffre ?? throw new ArgumentException("no open chest"))); break;
         }
     }

@@ -49,8 +49,9 @@ namespace SlotLock.Tests
         }
 
         // Vers un coffre réglé, le déplacement du mod passe par le routage de ce plug-in (ni objet
-        // équipé, ni déplacement dans un même inventaire) ; son rangement rapide y envoie aussi ce
-        // que les règles du coffre veulent et qu'il ne tient pas encore.
+        // équipé, ni déplacement dans un même inventaire) ; son rangement rapide, depuis ses cases
+        // d'action, laisse les cases réglées du sac et y envoie aussi ce que les règles du coffre
+        // veulent et qu'il ne tient pas encore.
         [Fact]
         public void Les_deplacements_du_mod_vers_un_coffre_regle()
         {
@@ -61,9 +62,13 @@ namespace SlotLock.Tests
             Assert.Equal(10, Cases.MoveItemToContainerTopFirst(Joueur, Sac, Coffre, Sac.GetItemAt(2, 0)));
             Assert.Equal("Resin", Objets.NomPrefab(Coffre.GetItemAt(4, 1)));
 
-            Assert.Equal(2, Cases.QuickStackItemsIntoContainer(Joueur, Sac, Coffre, Sac.GetAllItems().ToList()));
+            Regles.Changer(Sac, new Vector2i(1, 0), Mode.Garde, "Stone");
+            Monde.Poser(Sac, "Stone", 5, 5, 2);
+            var cases = Cases.GetPlayerActionSlots(Sac, true);
+            Assert.Equal(2, Cases.QuickStackItemsIntoContainer(Joueur, Sac, Coffre, Sac.GetAllItems().Where(i => cases.Contains(i.m_gridPos)).ToList()));
             Assert.Equal(15, Coffre.GetItemAt(3, 1).m_stack);
-            Assert.Equal(60, Coffre.GetItemAt(0, 0).m_stack);
+            Assert.Equal(45, Coffre.GetItemAt(0, 0).m_stack);
+            Assert.Equal(20, Sac.GetItemAt(1, 0).m_stack);
         }
 
         // Job 19 : une case du sac en mode 1 ou 2 est favorite pour le mod de rangement, libre elle

@@ -69,14 +69,14 @@ namespace InventorySlots
             return n;
         }
 
-        // Le rangement rapide : chaque candidat que le coffre tient déjà y est ajouté ; le nombre de
-        // piles déplacées.
+        // Le rangement rapide : chaque candidat non protégé que le coffre tient déjà y est ajouté ; le
+        // nombre de piles déplacées.
         public static int QuickStackItemsIntoContainer(Player player, Inventory playerInventory, Inventory containerInventory, List<ItemDrop.ItemData> candidates)
         {
             int n = 0;
             foreach (var item in candidates.ToList())
             {
-                if (!player.IsItemEquiped(item) && !Proteges.Contains(item)
+                if (!player.IsItemEquiped(item) && !IsFavoriteProtected(playerInventory, item)
                     && containerInventory.GetAllItems().Any(i => i.m_shared.m_name == item.m_shared.m_name)
                     && containerInventory.Prendre(playerInventory, item, item.m_stack) > 0) n++;
             }
