@@ -85,7 +85,11 @@ public static class Programme
             case "wait": Moteur.Attendre(m.Length > 1 ? N(1) : 1); break;
             case "set": Regler(reste); Moteur.Image(); break;
             case "language": Localization.instance.SetLanguage(m[1]); Moteur.Image(); break;
-            case "grids": Grille("player", gui.m_playerGrid); if (gui.GetContainer() != null) Grille("chest", gui.ContainerGrid); break;
+            case "grids":
+                if (!InventoryGui.IsVisible()) { Ecrire("inventory window: closed"); break; }
+                Grille("player", gui.m_playerGrid);
+                if (gui.GetContainer() != null) Grille("chest", gui.ContainerGrid);
+                break;
             case "tooltip":
                 {
                     var item = InventaireDe(m[1]).GetItemAt(N(2), N(3)) ?? throw new ArgumentException("empty slot");
@@ -134,6 +138,9 @@ public static class Programme
                     if (avant == null || avant.Texte != t.Texte || Vector2.Distance(avant.Place.center, t.Place.center) > 4f) Ecrire("  " + t);
                     avant = t;
                 }
+                // Le voile du plug-in, une image de l'interface retenue, tant qu'il est montré.
+                if (Monde.Racine.transform.Find("SlotLock_Voile") is { } voile && voile.gameObject.activeSelf)
+                    Ecrire("  overlay alpha " + voile.GetComponent<Image>().color.a.ToString("0.##", Inv));
                 break;
             case "mouse": Moteur.Souris = new Vector2(float.Parse(m[1], Inv), float.Parse(m[2], Inv)); Moteur.Image(); break;
             case "click": Cliquer(reste); break;

@@ -132,9 +132,11 @@ namespace SlotLock.Tests
                 Assert.Null(sonde.Survolee);
                 Assert.True(TextInput.IsVisible());
                 Assert.Equal(0.35f, Voile.color.a);
+                Moteur.Presser(KeyCode.Tab);
                 Moteur.Presser(KeyCode.Escape);
                 Moteur.Attendre(2);
                 Assert.Null(Voile);
+                Assert.True(InventoryGui.IsVisible());
                 Assert.False(TextInput.IsVisible());
 
                 Aide.Ouvrir();

@@ -166,10 +166,16 @@ public class InventoryGui : MonoBehaviour
         m_container.gameObject.SetActive(false);
     }
 
-    // La fenêtre redessine ses grilles à chaque image tant qu'elle est ouverte.
+    // La fenêtre redessine ses grilles à chaque image tant qu'elle est ouverte ; son bouton
+    // (« Inventory ») ou Échap, lus par ZInput, la ferment.
     private void Update()
     {
         if (!m_visible) return;
+        if (ZInput.GetButtonDown("Inventory") || ZInput.GetKeyDown(KeyCode.Escape))
+        {
+            Hide();
+            return;
+        }
         m_playerGrid.UpdateGui(Player.m_localPlayer, null);
         if (m_currentContainer != null) m_containerGrid.UpdateGui(Player.m_localPlayer, null);
     }
