@@ -257,9 +257,10 @@ namespace SlotLock
             // frame responds to it.
             if (ev.type == EventType.KeyDown && ev.keyCode == KeyCode.Escape) { Fermer(); ev.Use(); return; }
 
-            // Filtering runs only on Repaint, so the lists stay the same between the Layout and
-            // Repaint passes of one frame; changing them in between would break GUILayout.
-            if (ev.type == EventType.Repaint && rechercheAffichee != recherche)
+            // Filtering runs only on Layout, which comes before every other event, so the lists
+            // stay the same between the Layout pass and the event that follows it; changing them
+            // in between would break GUILayout.
+            if (ev.type == EventType.Layout && rechercheAffichee != recherche)
             {
                 string[] mots = Simplifier(recherche).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                 // With no search words the full lists are reused as they are, not copied.

@@ -24,6 +24,7 @@ namespace SlotLock.Tests
         [Fact]
         public void Le_menu_de_choix_pose_le_mode_de_la_case()
         {
+            int journal = Debug.Journal.Count;
             Fenetre.Show(null);
             OuvrirSelecteur(Fenetre.m_playerGrid, 6, 0);
             Assert.True(Selecteur.Actif);
@@ -52,6 +53,8 @@ namespace SlotLock.Tests
             Cliquer("Close");
             Assert.False(Selecteur.Actif);
             Assert.Equal("6,0,1,Coal;7,0,2,Resin", Donnees);
+            // Ouvrir le menu et taper ne changent pas les listes entre Layout et Repaint.
+            Assert.DoesNotContain(Debug.Journal.Skip(journal), l => l.StartsWith("error"));
         }
 
         // La recherche : accents, casse, tirets et apostrophes pliés ; chaque mot doit y être.

@@ -136,16 +136,16 @@ namespace UnityEngine
         private static string prochainNom;
         internal static string Focus;
 
-        internal static void Debut() => enCours = new List<Trace>();
+        internal static void Debut() { enCours = new List<Trace>(); GUILayout.Releves.Clear(); }
         internal static void Fin() => Traces = enCours;
 
-        internal static void Reinitialiser()
+        internal static void Reinitialiser(object composant)
         {
             matrix = Matrix4x4.identity;
             color = Color.white;
             depth = 0;
             Groupes.Clear();
-            GUILayout.Reinitialiser();
+            GUILayout.Reinitialiser(composant);
         }
 
         private static Vector2 Decalage => Groupes.Count > 0 ? Groupes.Peek() : Vector2.zero;
@@ -198,8 +198,32 @@ namespace UnityEngine
         // Hauteur du contenu de chaque vue défilante, retenue d'un passage à l'autre.
         private static readonly Dictionary<int, float> Contenus = new Dictionary<int, float>();
         private static int vues;
+        // Ce que le passage Layout de chaque composant a placé, dans l'ordre (vrai pour un groupe) :
+        // le passage Repaint doit retrouver les mêmes entrées, comme dans le moteur.
+        internal static readonly Dictionary<object, List<bool>> Releves = new Dictionary<object, List<bool>>();
+        private static List<bool> releve;
+        private static int lues;
 
-        internal static void Reinitialiser() { Pile.Clear(); vues = 0; }
+        internal static void Reinitialiser(object composant)
+        {
+            Pile.Clear(); vues = 0; lues = 0;
+            if (Event.current?.type == EventType.Layout) Releves[composant] = new List<bool>();
+            releve = Releves.TryGetValue(composant, out var l) ? l : null;
+        }
+
+        private static void Entree(bool groupe)
+        {
+            var type = Event.current?.type;
+            if (releve == null) return;
+            if (type == EventType.Layout) releve.Add(groupe);
+            else if (type == EventType.Repaint)
+            {
+                if (lues >= releve.Count)
+                    throw new ArgumentException($"Getting control {lues}'s position in a group with only {releve.Count} controls when doing Repaint");
+                if (groupe && !releve[lues]) throw new ArgumentException("GUILayout: Mismatched LayoutGroup.Repaint");
+                lues++;
+            }
+        }
 
         // Hors de la vue défilante qui le contient, un rectangle n'est ni tracé ni cliquable.
         internal static bool Cache(Rect r) => Pile.Any(g => g.Vue is Rect v && (r.yMax <= v.y || r.y >= v.yMax));
@@ -212,6 +236,7 @@ namespace UnityEngine
 
         internal static Rect Place(float largeur, float hauteur, GUILayoutOption[] options)
         {
+            Entree(false);
             foreach (var o in options ?? Array.Empty<GUILayoutOption>())
             {
                 if (o.Largeur.HasValue) largeur = o.Largeur.Value;
@@ -239,6 +264,7 @@ namespace UnityEngine
 
         public static void BeginHorizontal(params GUILayoutOption[] options)
         {
+            Entree(true);
             var g = Courant;
             float y = g.Horizontal ? g.Zone.y : g.Zone.y + g.Curseur;
             float x = g.Horizontal ? g.Zone.x + g.Curseur : g.Zone.x;

@@ -405,7 +405,7 @@ namespace UnityEngine
                 foreach (var m in ordre.ToList())
                 {
                     if (m.detruit || !m.isActiveAndEnabled) continue;
-                    GUI.Reinitialiser();
+                    GUI.Reinitialiser(m);
                     m.Appeler("OnGUI");
                     m.profondeur = GUI.depth;
                 }
