@@ -711,8 +711,9 @@ namespace SlotLock
             // in proportion when they overflow the space left of the OttoStash badge.
             var larges = Onglets.Select(o => Mathf.Clamp(Dessin.Largeur(sOnglet, T(o)) + 44f, 130f, 230f)).ToArray();
             float dispo = etatX - 16f - x - 8f * (Onglets.Length - 1);
-            if (larges.Sum() > dispo)
-                for (int i = 0; i < larges.Length; i++) larges[i] *= dispo / larges.Sum();
+            float somme = larges.Sum();
+            if (somme > dispo)
+                for (int i = 0; i < larges.Length; i++) larges[i] *= dispo / somme;
             for (int i = 0; i < Onglets.Length; i++)
             {
                 var etiquettes = T(Onglets[i]);
